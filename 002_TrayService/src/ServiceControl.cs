@@ -145,12 +145,9 @@ namespace TrayService
                     cobStampType.Text = type;
                 }
 
-                // The vendor row starts hidden in the designer and is shown here only for
-                // LocalStamp.
-                if (stampType == "LocalStamp")
-                {
-                    ShowSealType(true);
-                }
+                // The vendor row is shown only for LocalStamp and hidden again after a reload
+                // to any other mode.
+                ShowSealType(stampType == "LocalStamp");
             }
             catch
             {
