@@ -18,11 +18,11 @@ namespace TrayService.Tests
         private static readonly string configPath = Path.Combine(dir, "ServiceConfig.ini");
         private static readonly string pidPath = Path.Combine(dir, "sign-service.pid");
         private readonly string shipped = File.ReadAllText(configPath);
-        private readonly List<Form> forms = new List<Form>();
+        private Form form;
 
         public void Dispose()
         {
-            forms.ForEach(form => form.Dispose());
+            form?.Dispose();
             if (Directory.Exists(configPath))
             {
                 Directory.Delete(configPath);
@@ -44,10 +44,9 @@ namespace TrayService.Tests
             AssistUtil.ReLoadConfig();
             ServiceControl control = new ServiceControl();
             control.Init();
-            Form form = new Form();
+            form = new Form();
             form.Controls.Add(control);
             form.Show();
-            forms.Add(form);
             return control;
         }
 

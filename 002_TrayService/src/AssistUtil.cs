@@ -63,7 +63,7 @@ namespace TrustStampLib
         //时间戳配置：服务地址@@是否启用
         public static string GetTSAConfig()
         {
-            return Get("TsaUrl") + "@@" + Get("IsTsa");
+            return string.Join("@@", Get("TsaUrl"), Get("IsTsa"));
         }
 
         //保存配置信息
