@@ -17,6 +17,7 @@ namespace TrayService.Tests
         private static readonly string dir = AppDomain.CurrentDomain.BaseDirectory;
         private static readonly string configPath = Path.Combine(dir, "ServiceConfig.ini");
         private static readonly string pidPath = Path.Combine(dir, "sign-service.pid");
+        private static readonly string logPath = Path.Combine(dir, "TrayService.log");
         private readonly string shipped = File.ReadAllText(configPath);
         private Form form;
 
@@ -133,7 +134,7 @@ namespace TrayService.Tests
             Directory.CreateDirectory(configPath);
 
             Assert.Equal(new[] { "保存失败" }, Click(Find<Button>(control, "btnOk"), "OK"));
-            Assert.Contains("SaveConfigInfo", File.ReadAllLines(Path.Combine(dir, "TrayService.log")).Last());
+            Assert.Contains("SaveConfigInfo", File.ReadAllLines(logPath).Last());
         }
 
         [Fact]
@@ -171,7 +172,7 @@ namespace TrayService.Tests
             Button restart = Find<Button>(Open("RestartCommand=/bin/false"), "btnRestart");
 
             Assert.Equal(new[] { "是否重启签章服务", "重启失败" }, Click(restart, "OK", "OK"));
-            Assert.Contains("RestartService", File.ReadAllLines(Path.Combine(dir, "TrayService.log")).Last());
+            Assert.Contains("RestartService", File.ReadAllLines(logPath).Last());
         }
 
         [Fact]
@@ -181,7 +182,7 @@ namespace TrayService.Tests
 
             Assert.Equal("14", Find<ComboBox>(control, "cobFontSize").Text);
             Assert.Equal("http://localhost/tsa", Find<TextBox>(control, "tbTsaUrl").Text);
-            Assert.Contains("Init FormatException", File.ReadAllLines(Path.Combine(dir, "TrayService.log")).Last());
+            Assert.Contains("Init FormatException", File.ReadAllLines(logPath).Last());
         }
     }
 }
