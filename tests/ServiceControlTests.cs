@@ -101,6 +101,15 @@ namespace TrayService.Tests
         }
 
         [Fact]
+        public void EmptyTimeStampUrlKeepsTheFieldsAfterIt()
+        {
+            ServiceControl control = Open("TsaUrl=", "IsTsa=True");
+
+            Assert.Equal("", Find<TextBox>(control, "tbTsaUrl").Text);
+            Assert.True(Find<CheckBox>(control, "cbIsTsa").Checked);
+        }
+
+        [Fact]
         public void SaveWritesTheScreenAndARestartShowsIt()
         {
             ServiceControl control = Open("StampType=CloudStamp");

@@ -32,13 +32,13 @@ namespace TrayService
                 string tsa = AssistUtil.GetTSAConfig();
 
                 //分割获取配置信息
-                char[] splitChar = new char[] { '@', '@' };
-                // A char array splits on each '@', so with RemoveEmptyEntries "a@@b" gives
-                // ["a","b"]. An empty field is also dropped, which shifts every later index.
+                string[] splitChar = new string[] { "@@" };
+                // Empty fields are kept, so an empty value such as a time-stamp URL keeps every
+                // later field at its index.
                 char[] splitChar1 = new char[] { '|' };
-                string[] configInfos = config.Split(splitChar, StringSplitOptions.RemoveEmptyEntries);
-                string[] fontConfigInfos = fontconfig.Split(splitChar1, StringSplitOptions.RemoveEmptyEntries);
-                string[] tsaConfigInfos = tsa.Split(splitChar, StringSplitOptions.RemoveEmptyEntries);
+                string[] configInfos = config.Split(splitChar, StringSplitOptions.None);
+                string[] fontConfigInfos = fontconfig.Split(splitChar1, StringSplitOptions.None);
+                string[] tsaConfigInfos = tsa.Split(splitChar, StringSplitOptions.None);
 
                 //印章设置
                 cbUseAlpha.Checked = Convert.ToBoolean(configInfos[0]); //是否使用透明印章
