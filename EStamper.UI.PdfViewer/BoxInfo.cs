@@ -1,5 +1,3 @@
-using System.Runtime.CompilerServices;
-
 namespace EStamper.UI.PdfViewer
 {
     /// <summary>
@@ -29,7 +27,6 @@ namespace EStamper.UI.PdfViewer
 
         public byte[] data;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public BoxInfo(int _x, int _y, int _width, int _height, string _signatureName, string _key, string _text)
         {
             x = _x;
@@ -45,7 +42,6 @@ namespace EStamper.UI.PdfViewer
         /// This overload leaves signatureName and text null. It stores the given data array
         /// reference without copying it.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public BoxInfo(int _x, int _y, int _width, int _height, string _url, string _boxType, string _key, byte[] _data)
         {
             x = _x;
