@@ -141,8 +141,7 @@ namespace TrayService
                 // back to a stored value.
                 if (exterStamp.Contains("DigitalStamp"))
                 {
-                    string type = cobStampType.Text + "+证书CN印章";
-                    cobStampType.Text = type;
+                    cobStampType.Text += "+证书CN印章";
                 }
 
                 // The vendor row is shown only for LocalStamp and hidden again after a reload
